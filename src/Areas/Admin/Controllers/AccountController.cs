@@ -502,7 +502,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 if (filterContext.HttpContext.Request.Cookies["UserCookie"] == null)
                 {
                     UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
-                    filterContext.Result = new RedirectResult(urlHelper.Action("Login", "Account", new { Ltype = "Admin" }));
+                    filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { Ltype = "Admin" }));
                 }
 
                 base.OnActionExecuting(filterContext);

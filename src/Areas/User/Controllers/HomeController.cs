@@ -7,6 +7,7 @@ using System.Configuration;
 using System.Web;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PageDetails = LanleRia.Entities.PageDetails;
 
 namespace LanleRia.Areas.User.Controllers
 {
@@ -141,7 +142,7 @@ namespace LanleRia.Areas.User.Controllers
                     if (isExisting == 1)
                     {
                         int iOutPutVendorResult = 0;
-                        Entities.MailTemplates objMailTemplatesVendor = _MailTemplates.GetMailTemplateById("User Enquiry", 0, ref iOutPutVendorResult);
+                        Entities.MailTemplates objMailTemplatesVendor = _MailTemplates.GetMailTemplateById("User Enquiry", 0, out iOutPutVendorResult);
                         if (objMailTemplatesVendor != null)
                         {
                             int iOutPutAppInfo = 0;

@@ -42,7 +42,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 if (string.IsNullOrEmpty(_sUserRole))
                 {
                     var url = new UrlHelper(filterContext.RequestContext);
-                    var loginUrl = url.Action("Login", "Account", new { area = "Admin" });
+                    var loginUrl = url.Action("LogOn", "Account", new { area = "Admin" });
                     filterContext.Result = new RedirectResult(loginUrl);
                 }
                 else

@@ -43,7 +43,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 {
 
                     var urlHelper = new UrlHelper(filterContext.RequestContext);
-                    filterContext.Result = new RedirectResult(urlHelper.Action("Login", "Account", new { area = "Admin" }));
+                    filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { area = "Admin" }));
                     return;
                 }
 

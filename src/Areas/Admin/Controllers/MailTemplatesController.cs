@@ -279,7 +279,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 if (String.IsNullOrEmpty(roleName))
                 {
                     var urlHelper = new UrlHelper(filterContext.RequestContext);
-                    filterContext.Result = new RedirectResult(urlHelper.Action("Login", "Account", new { Area = "Admin" }));
+                    filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { Area = "Admin" }));
                 }
                 else
                 {

@@ -38,7 +38,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 if (string.IsNullOrEmpty(adminid))
                 {
                     UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
-                    filterContext.Result = new RedirectResult(urlHelper.Action("Login", "Account", new { id = "Admin" }));
+                    filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { id = "Admin" }));
                 }
                 else
                 {
@@ -168,7 +168,7 @@ namespace LanleRia.Areas.Admin.Controllers
                     //sendmail
 
                     int RecordCount = 0;
-                    MailTemplates objTemplates = _MailTemplates.GetMailTemplateById("New User", 3, ref RecordCount);
+                    MailTemplates objTemplates = _MailTemplates.GetMailTemplateById("New User", 3, out RecordCount);
                     if (objTemplates != null)
                     {
                         StringBuilder sbbody = new StringBuilder();
@@ -273,7 +273,7 @@ namespace LanleRia.Areas.Admin.Controllers
             try
             {
                 int Count = 0;
-                Users objUsers = _user.GetUserByEmail(_objuser.Email, ref Count);
+                Users objUsers = _user.GetUserByEmail(_objuser.Email, out Count);
                 if (objUsers.UserId == _objuser.UserId || objUsers.UserId == 0)
                 {
                     _objuser.UpdatedBy = HttpContext.User.Identity.Name.ToString();
@@ -461,7 +461,7 @@ namespace LanleRia.Areas.Admin.Controllers
             int TotalRecord = 0;
             try
             {
-                Users objUsers = _user.GetUserByEmail(Email, ref TotalRecord);
+                Users objUsers = _user.GetUserByEmail(Email, out TotalRecord);
                 bool isAvailable = (objUsers.UserId == 0) ? true : false;
                 bool IsValidEmail = (objUsers.Email != Email) ? true : false;
                 return Json(new { IsSuccess = true, available = isAvailable, IsValidEmail = IsValidEmail });
@@ -480,7 +480,7 @@ namespace LanleRia.Areas.Admin.Controllers
             int TotalRecord = 0;
             try
             {
-                Users objUsers = _user.GetUserByEmail(Email, ref TotalRecord);
+                Users objUsers = _user.GetUserByEmail(Email, out TotalRecord);
                 bool isAvailable = ((objUsers == null) || (objUsers.UserId == 0)) ? true : false;
                 return Json(new { IsSuccess = true, available = isAvailable, Result = "" });
             }
@@ -498,7 +498,7 @@ namespace LanleRia.Areas.Admin.Controllers
             int TotalRecord = 0;
             try
             {
-                Users objUsers = _user.GetUserByUserName(UserName, ref TotalRecord);
+                Users objUsers = _user.GetUserByUserName(UserName, out TotalRecord);
                 bool isAvailable = ((objUsers == null || objUsers.UserId == 0)) ? true : false;
                 return Json(new { IsSuccess = true, available = isAvailable, Result = "" });
             }

@@ -160,7 +160,7 @@ namespace LanleRia.Areas.User.Controllers
                         int m_gpCount = 0;
 
                         //For User
-                        Entities.MailTemplates objUser = _MailTemplates.GetMailTemplateById("User Carrier Registrations", 0, ref m_gpCount);
+                        Entities.MailTemplates objUser = _MailTemplates.GetMailTemplateById("User Carrier Registrations", 0, out m_gpCount);
 
                         if (objUser != null)
                         {
@@ -183,7 +183,7 @@ namespace LanleRia.Areas.User.Controllers
                         }
                         m_gpCount = 0;
                         //For Admin
-                        Entities.MailTemplates objMailadmin = _MailTemplates.GetMailTemplateById("Career Registration for Admin", 0, ref m_gpCount);
+                        Entities.MailTemplates objMailadmin = _MailTemplates.GetMailTemplateById("Career Registration for Admin", 0, out m_gpCount);
                         if (objMailadmin != null)
                         {
 
