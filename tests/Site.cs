@@ -44,9 +44,18 @@ namespace LanleRia.Tests
             throw new Exception("The site did not start.");
         }
 
-        static void Run(string file, string arguments)
+        static string Run(string file, string arguments)
         {
-            Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }).WaitForExit();
+            var run = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = run.StandardOutput.ReadToEnd();
+            run.WaitForExit();
+            return output.Trim();
+        }
+
+        /// <summary>Runs SQL on the site's database with the sqlite3 shell; returns what it prints.</summary>
+        public string Sql(string sql)
+        {
+            return Run("sqlite3", "'" + File("App_Data", "LanleRia.db") + "' \"" + sql + "\"");
         }
 
         public void Dispose()
@@ -87,6 +96,15 @@ namespace LanleRia.Tests
             return client;
         }
 
+        /// <summary>Adds a user through the admin's form; returns the password of its "New User" mail.</summary>
+        public async Task<string> CreateUser(string firstName, string email)
+        {
+            await (await SignInAdmin()).Post("Admin/Users/CreateUser", "FirstName", firstName, "LastName", "Tester", "Email", email,
+                "lstQualification[0].Qualification", "BSc", "lstQualification[0].Institute", "Uni", "lstUserExperiances[0].Company", "Acme",
+                "lstUserExperiances[0].Designation", "Developer");
+            return LastPassword(email);
+        }
+
         public async Task<Client> SignInAdmin()
         {
             return await SignIn(Admin, AdminPassword ?? await ResetAdminPassword());
@@ -96,7 +114,13 @@ namespace LanleRia.Tests
     /// <summary>A browser of the site: keeps cookies, follows redirects; Url is where the last answer came from.</summary>
     public class Client
     {
-        readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Site.Base), Timeout = TimeSpan.FromMinutes(3) };
+        public readonly CookieContainer Cookies = new CookieContainer();
+        readonly HttpClient http;
+
+        public Client()
+        {
+            http = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }) { BaseAddress = new Uri(Site.Base), Timeout = TimeSpan.FromMinutes(3) };
+        }
         public string Url;
 
         public async Task<string> Send(HttpRequestMessage request)
