@@ -36,6 +36,6 @@ MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.
 FASTCGI=$!
 nginx -c "$RUN/nginx.conf" &
 NGINX=$!
-trap 'kill $FASTCGI $NGINX 2>/dev/null' EXIT INT TERM
+trap 'kill $FASTCGI $NGINX 2>/dev/null; wait' EXIT INT TERM
 echo "Serving $SITE at http://127.0.0.1:$PORT/"
 wait

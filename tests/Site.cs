@@ -36,7 +36,7 @@ namespace LanleRia.Tests
             {
                 try
                 {
-                    if (client.Get("").Result.Contains("<html")) return;
+                    if (client.Get("").Result.Contains("<h1>LanleRia</h1>")) return;
                 }
                 catch (AggregateException) { }
                 Thread.Sleep(1000);
