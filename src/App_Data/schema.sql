@@ -36,7 +36,7 @@ INSERT INTO MailTemplates (MailTemplateId, TemplateName, Subject, Description, U
  '<p>Dear [UserName],</p><p>Your new password for [baseurl]:</p><p>Email: [NewUserEmail]<br />Password: [Password]</p><p>Questions: [TEmail]</p>', datetime('now')),
 (6, 'User Carrier Registrations', 'Thank you for applying',
  '<p>Dear [UserName],</p><p>We have your application ([Email]) at [SiteName] and will reply soon.</p><p>[TEmail] [TPhone]</p>', datetime('now')),
-(7, 'Career Registration for Admin', 'New application for [JobTitle]',
+(7, 'Career Registration for Admin', 'New job application',
  '<p>[Name] applied for [JobTitle].</p><p>Email: [Email]<br />Phone: [Phone]<br />LinkedIn: [linkedurl]<br />Website: [website]</p><p>[SiteName]</p>', datetime('now')),
 (8, 'User Enquiry', 'Thank you for your enquiry',
  '<p>Dear [UserName],</p><p>We have your enquiry and will reply soon.</p><p>[SiteName] - [usersiteurl] - [TEmail]</p>', datetime('now'));
