@@ -7,9 +7,7 @@ namespace LanleRia.DAL
     {
         public List<Entities.Carriers> GetCarriersList(ref int TotalRecord)
         {
-            var list = Db.List<Entities.Carriers>("SELECT * FROM Carriers ORDER BY CarrierId DESC");
-            TotalRecord = list.Count;
-            return list;
+            return Db.List<Entities.Carriers>("SELECT * FROM Carriers ORDER BY CarrierId DESC", ref TotalRecord);
         }
 
         public Entities.Carriers GetCarriersById(long CarrierId, ref int result)
@@ -29,9 +27,7 @@ namespace LanleRia.DAL
     {
         public List<Entities.CarrierRegistrations> GetCarrierRegistrationsList(ref int TotalRecord)
         {
-            var list = Db.List<Entities.CarrierRegistrations>("SELECT * FROM CarrierRegistrations ORDER BY CarrierRegistrationId DESC");
-            TotalRecord = list.Count;
-            return list;
+            return Db.List<Entities.CarrierRegistrations>("SELECT * FROM CarrierRegistrations ORDER BY CarrierRegistrationId DESC", ref TotalRecord);
         }
 
         public long FECarrierRegistrationInsert(Entities.CarrierRegistrations objCarrierRegistrations)

@@ -91,6 +91,14 @@ namespace LanleRia.DAL
             return list;
         }
 
+        /// <summary>All rows; count is their number.</summary>
+        public static List<T> List<T>(string sql, ref int count, params object[] args) where T : new()
+        {
+            var list = List<T>(sql, args);
+            count = list.Count;
+            return list;
+        }
+
         /// <summary>The first row, or an empty object; found is 1 when a row was there.</summary>
         public static T One<T>(string sql, out int found, params object[] args) where T : new()
         {

@@ -12,9 +12,7 @@ namespace LanleRia.DAL
         /// <summary>The active skills in display order.</summary>
         public List<Entities.Skills> GetSkillsList(ref int TotalRecord)
         {
-            var list = Db.List<Entities.Skills>("SELECT * FROM Skills WHERE IsActive = 1 ORDER BY OrderNo, SkillName");
-            TotalRecord = list.Count;
-            return list;
+            return Db.List<Entities.Skills>("SELECT * FROM Skills WHERE IsActive = 1 ORDER BY OrderNo, SkillName", ref TotalRecord);
         }
 
         public Entities.Skills GetSkillsListById(long SkillId, ref int result)

@@ -108,9 +108,7 @@ namespace LanleRia.DAL
 
         public List<Entities.Roles> GetUserRolesListById(long UserId, ref int TotalRecord)
         {
-            var list = Db.List<Entities.Roles>("SELECT r.* FROM Roles r JOIN UserRoles ur ON ur.RoleId = r.RoleId WHERE ur.UserId = @UserId", new { UserId });
-            TotalRecord = list.Count;
-            return list;
+            return Db.List<Entities.Roles>("SELECT r.* FROM Roles r JOIN UserRoles ur ON ur.RoleId = r.RoleId WHERE ur.UserId = @UserId", ref TotalRecord, new { UserId });
         }
 
         public long UpdateUserAccess(Entities.UserRoles objUserRoles)
@@ -137,9 +135,7 @@ namespace LanleRia.DAL
     {
         public List<Entities.Roles> GetRolesList(ref int TotalRecord)
         {
-            var list = Db.List<Entities.Roles>("SELECT * FROM Roles ORDER BY RoleId");
-            TotalRecord = list.Count;
-            return list;
+            return Db.List<Entities.Roles>("SELECT * FROM Roles ORDER BY RoleId", ref TotalRecord);
         }
     }
 }
