@@ -46,6 +46,11 @@ namespace LanleRia.Tests
             await admin.Get("Admin/Account/LogOff");
             await admin.Get("Admin/Users");
             Assert.StartsWith("/Admin/Account/LogOn", admin.Url);
+
+            var unknownTicket = new Client();
+            unknownTicket.Cookies.Add(new Cookie("UserCookie", "AAAA", "/", "127.0.0.1"));
+            await unknownTicket.Get("Admin/Account/Profile");
+            Assert.StartsWith("/Admin/Account/LogOn", unknownTicket.Url);
         }
 
         [Fact]
@@ -82,12 +87,12 @@ namespace LanleRia.Tests
         [Fact]
         public async Task ActivationLinkActivatesOnceAndAWrongOneOffersReactivation()
         {
-            await site.CreateUser("Alma", "alma@test.local");
+            await site.CreateUser("Al&ma", "alma@test.local");
             var visitor = new Client();
-            Assert.Contains("reactivating", await visitor.Get("Admin/Account/UserValidate?name=Alma&id=" + Guid.NewGuid()));
-            Assert.Contains("Activation details sent to mail.", await visitor.Get("Admin/Account/UserValidate?name=Alma&id=reactivate"));
-            string link = Regex.Match(site.Mails("alma@test.local").Last(), @"UserValidate\?name=Alma&id=[-0-9a-f]+").Value;
-            Assert.Contains("Your account is activated successfully.", await visitor.Get("Admin/Account/" + link));
+            Assert.Contains("UserValidate?name=Al%26ma&id=reactivate", await visitor.Get("Admin/Account/UserValidate?name=Al%26ma&id=" + Guid.NewGuid()));
+            Assert.Contains("Activation details sent to mail.", await visitor.Get("Admin/Account/UserValidate?name=Al%26ma&id=reactivate"));
+            string link = Regex.Match(site.Mails("alma@test.local").Last(), @"UserValidate\?name=Al%26ma&id=[-0-9a-f]+").Value;
+            Assert.Contains("Hi Al&amp;ma, <br/> Your account is activated successfully.", await visitor.Get("Admin/Account/" + link));
             Assert.Equal("/Admin/PageDetails/Index/46", (await site.SignIn("alma@test.local", site.LastPassword("alma@test.local"))).Url);
             Assert.Contains("User is already activated.", await visitor.Get("Admin/Account/" + link));
             Assert.Contains("Your account has been removed.", await visitor.Get("Admin/Account/UserValidate?name=Nobody&id=x"));
@@ -109,6 +114,7 @@ namespace LanleRia.Tests
             Assert.Contains("\"IsAvailable\":true", await admin.Post("Admin/Account/CheckProfileEmailAvailability", "UserId", "1", "Email", Site.Admin));
             Assert.Contains("\"IsAvailable\":false", await admin.Post("Admin/Account/CheckProfileEmailAvailability", "UserId", "99", "Email", Site.Admin));
             string stored = site.Sql("SELECT Password FROM Users WHERE UserId = 1");
+            Assert.DoesNotContain(site.AdminPassword, await new Client().Post("Admin/Account/GerPassword", "Password", stored));
             Assert.Contains("\"pwd\":\"" + site.AdminPassword + "\"", await admin.Post("Admin/Account/GerPassword", "Password", stored));
             Assert.Equal("{\"success\":true}", await admin.Get("Admin/Account/KeepSessionAlive"));
         }

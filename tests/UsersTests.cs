@@ -56,6 +56,9 @@ namespace LanleRia.Tests
             await admin.Post("Admin/Users/CreateUser", "UserId", id, "FirstName", "Adele", "Email", "ada@test.local");
             Assert.StartsWith("/Admin/Users/EditUsers?uid=", admin.Url);
             Assert.Contains("value=\"Adele\"", await admin.Get(admin.Url));
+
+            await admin.Post("Admin/Users/CreateUser", "FirstName", "Pia", "Email", "pia@test.local", "Password", "Given123");
+            Assert.Equal("/Admin/PageDetails/Index/46", (await site.SignIn("pia@test.local", "Given123")).Url);
         }
 
         [Fact]
@@ -115,6 +118,11 @@ namespace LanleRia.Tests
             Assert.Contains("value=\"2\" checked=\"checked\"", await admin.Get("Admin/Users/UserAccess?UserId=" + id));
             var rita = await site.SignIn("rita@test.local", password);
             Assert.Contains("<h1>Users</h1>", await rita.Get("Admin/Users"));
+
+            site.Sql("INSERT INTO Roles (RoleId, RoleName) VALUES (90, 'Staff')");
+            await admin.Post("Admin/Users/UpdateUserAccess", "UserId", id, "RoleIds", "90");
+            rita = await site.SignIn("rita@test.local", password);
+            Assert.Contains("<h1>Unauthorized</h1>", await rita.Get("Admin/Users"));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace LanleRia.Areas.Admin.Controllers
             if (User.Identity.IsAuthenticated && User.Identity.Name != null && Session["userrole"] != null)
             {
                 string userRole = Session["userrole"].ToString();
-                if (userRole == "EndUser")
+                if (userRole == "EndUser" && str != "noaccess")
                 {
                     return RedirectToAction("Logon", "Account", new { str = "noaccess", t = "emp" });
                 }
@@ -251,7 +251,7 @@ namespace LanleRia.Areas.Admin.Controllers
             }
             catch
             {
-                ViewBag.Message = "<div class=\"alert alert-danger alert-dismissable\">Failed transaction.</div>";
+                TempData["message"] = "<div class=\"alert alert-danger alert-dismissable\">Failed transaction.</div>";
                 return RedirectToAction("Profile", "Account");
             }
         }
@@ -323,7 +323,7 @@ namespace LanleRia.Areas.Admin.Controllers
                             sbody.Replace("[baseurl]", ConfigurationManager.AppSettings["baseurl"].ToString());
                             sbody.Replace("[TEmail]", ConfigurationManager.AppSettings["adminemailid"].ToString());
                             sbody.Replace("[NewUserEmail]", objuser.Email);
-                            sbody.Replace("[UserName]", objuser.FirstName + " " + objuser.LastName);
+                            sbody.Replace("[UserName]", HttpUtility.HtmlEncode(objuser.FirstName + " " + objuser.LastName));
                             sbody.Replace("[Password]", randomrstring);
 
                             LanleRia.BLL.Common.SendMailBravo(objuser.Email, mt.Subject, sbody.ToString());
@@ -371,7 +371,7 @@ namespace LanleRia.Areas.Admin.Controllers
                             {
 
                                 StringBuilder sbody = new StringBuilder();
-                                sbody.Append("<p>Dear " + objuser.FirstName + ", <br /><br />Request for reactivation is accepted, please find the activation link <a href=\"" + ConfigurationManager.AppSettings["baseurl"] + "Account/UserValidate?name=" + objuser.FirstName + "&id=" + RegistrationGUID.ToString() + "\">here</a>. <br />");
+                                sbody.Append("<p>Dear " + HttpUtility.HtmlEncode(objuser.FirstName) + ", <br /><br />Request for reactivation is accepted, please find the activation link <a href=\"" + ConfigurationManager.AppSettings["baseurl"] + "Account/UserValidate?name=" + HttpUtility.UrlEncode(objuser.FirstName) + "&id=" + RegistrationGUID.ToString() + "\">here</a>. <br />");
                                 sbody.Append("Thank You,<br />Professional </p>");
                                 LanleRia.BLL.Common.SendMail(objuser.Email, "Account Reactivation Link - Professional ", sbody.ToString());
 
@@ -396,16 +396,16 @@ namespace LanleRia.Areas.Admin.Controllers
                                         long rr = _user.UpdateRegistrationGUID(objuser.UserId, "true", Guid.Empty);
 
                                         StringBuilder sbody = new StringBuilder();
-                                        sbody.Append("<p>Dear " + objuser.FirstName + ", <br /><br />Your account is activated and password is reset, please find the details below. <br />");
+                                        sbody.Append("<p>Dear " + HttpUtility.HtmlEncode(objuser.FirstName) + ", <br /><br />Your account is activated and password is reset, please find the details below. <br />");
                                         sbody.Append("<br />Email: " + objuser.Email + "<br />Password: " + GeneratePass + " <br /><br /><a href=\"" + ConfigurationManager.AppSettings["baseurl"] + "Account/Logon\">Click here to Login.</a><br /><br />");
                                         sbody.Append("Thank You,<br />Professional </p>");
                                         LanleRia.BLL.Common.SendMail(objuser.Email, "Activation Details From Professional ", sbody.ToString());
-                                        ViewBag.message = "<div >Hi " + objuser.FirstName + ", <br/> Your account is activated successfully. Futher details are posted to mail registered.</div>";
+                                        ViewBag.message = "<div >Hi " + HttpUtility.HtmlEncode(objuser.FirstName) + ", <br/> Your account is activated successfully. Futher details are posted to mail registered.</div>";
                                     }
                                 }
                                 else
                                 {
-                                    ViewBag.message = "<div >Activation link is not valid. Please try <a href=\"UserValidate?name=" + objuser.FirstName + "&id=reactivate\">reactivating</a> account.</div>";
+                                    ViewBag.message = "<div >Activation link is not valid. Please try <a href=\"UserValidate?name=" + HttpUtility.UrlEncode(objuser.FirstName) + "&id=reactivate\">reactivating</a> account.</div>";
                                 }
                             }
                             else
@@ -470,6 +470,7 @@ namespace LanleRia.Areas.Admin.Controllers
             }
         }
 
+        [Authorize]
         [HttpPost]
         public JsonResult GerPassword(string Password)
         {
@@ -499,7 +500,8 @@ namespace LanleRia.Areas.Admin.Controllers
         {
             public override void OnActionExecuting(ActionExecutingContext filterContext)
             {
-                if (filterContext.HttpContext.Request.Cookies["UserCookie"] == null)
+                var cookie = filterContext.HttpContext.Request.Cookies["UserCookie"];
+                if (cookie == null || FormsAuthentication.Decrypt(cookie.Value) == null)
                 {
                     UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
                     filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { Ltype = "Admin" }));

@@ -285,9 +285,8 @@ namespace LanleRia.Areas.Admin.Controllers
                 {
                     var roles = "SuperAdmin,Employer,SubAdmin,Recruiter,";
 
-                    // The role is checked against this comma-joined string with Contains, so the
-                    // test is a substring match on the list.
-                    if (!roles.Contains(roleName))
+                    // Each of the user's comma-joined roles must stand whole in this list.
+                    if (roleName.Split(',').Except(roles.Split(',')).Any())
                     {
                         var urlHelper = new UrlHelper(filterContext.RequestContext);
                         filterContext.Result = new RedirectResult(urlHelper.Action("Unauthorized", "Account", new { Area = "Admin" }));

@@ -49,7 +49,7 @@ namespace LanleRia.Areas.Admin.Controllers
 
                 string ulevelhai = "SuperAdmin,";
 
-                if (!ulevelhai.Contains(uLevel))
+                if (uLevel.Split(',').Except(ulevelhai.Split(',')).Any())
                 {
                     var urlHelper = new UrlHelper(filterContext.RequestContext);
                     filterContext.Result = new RedirectResult(urlHelper.Action("Unauthorized", "Account", new { area = "Admin" }));
@@ -281,7 +281,7 @@ namespace LanleRia.Areas.Admin.Controllers
                  "</ div>";
 
 
-                return Json(new { type = true, data = Html });
+                return Json(new { type = false, data = Html });
 
             }
             catch (Exception e)

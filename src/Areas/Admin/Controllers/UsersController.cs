@@ -43,7 +43,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 else
                 {
                     var aa = "SuperAdmin,Recruiter,StaffAdmin,";
-                    if (!aa.Contains(adminid))
+                    if (adminid.Split(',').Except(aa.Split(',')).Any())
                     {
                         UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
                         filterContext.Result = new RedirectResult(urlHelper.Action("Unauthorized", "Account", new { id = "Admin" }));
@@ -145,6 +145,10 @@ namespace LanleRia.Areas.Admin.Controllers
                     RandomPassword = Password.GetUniqueKey(8);
                     objUser.Password = Password.EncryptPassword(RandomPassword);
                 }
+                else if (RandomPassword != null)
+                {
+                    objUser.Password = Password.EncryptPassword(RandomPassword);
+                }
 
                 //education
                 string QualificationXML = "";
@@ -176,7 +180,7 @@ namespace LanleRia.Areas.Admin.Controllers
                         sbbody.Replace("[usersiteurl]", System.Configuration.ConfigurationManager.AppSettings["baseurl"].ToString());
                         sbbody.Replace("[baseurl]", System.Configuration.ConfigurationManager.AppSettings["baseurl"].ToString());
                         sbbody.Replace("[NewUserEmail]", objUser.Email);
-                        sbbody.Replace("[UserName]", objUser.FirstName + " " + objUser.LastName);
+                        sbbody.Replace("[UserName]", HttpUtility.HtmlEncode(objUser.FirstName + " " + objUser.LastName));
                         sbbody.Replace("[Password]", RandomPassword);
                         Common.SendMailBravo(objUser.Email, objTemplates.Subject, sbbody.ToString());
                     }
