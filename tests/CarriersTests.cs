@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -21,15 +23,16 @@ namespace LanleRia.Tests
             return site.Sql("INSERT INTO Carriers (JobTitle, Description) VALUES ('" + jobTitle + "', '<p>About " + jobTitle + "</p>'); SELECT last_insert_rowid();");
         }
 
-        /// <summary>Posts the application form, with a resume when one is given.</summary>
-        static Task<string> Apply(Client visitor, string carrierId, string firstName, string email, string resume)
+        /// <summary>Opens the application form and posts it with its validation code (or the one given), and a resume when one is given.</summary>
+        static async Task<string> Apply(Client visitor, string carrierId, string firstName, string email, string resume, string resumeName = "cv.pdf", string code = null)
         {
+            code = code ?? Regex.Match(await visitor.Get("User/Carriers/AddCarrierRegistrations/" + carrierId), "name=\"ValidationCode\" value=\"(\\w+)\"").Groups[1].Value;
             var form = new MultipartFormDataContent();
             string[] fields = { "CarrierId", carrierId, "FirstName", firstName, "LastName", "Applicant", "Email", email, "Phone", "555",
-                "linkedURL", "https://linked.test/" + firstName, "WebsiteURL", "https://web.test", "ValidationCode", "x" };
+                "linkedURL", "https://linked.test/" + firstName, "WebsiteURL", "https://web.test", "ValidationCode", code };
             for (int i = 0; i < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
-            if (resume != null) form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(resume)), "file1", "cv.pdf");
-            return visitor.Send(new HttpRequestMessage(HttpMethod.Post, "User/Carriers/AddCarrierRegistrations") { Content = form });
+            if (resume != null) form.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(resume)), "file1", resumeName);
+            return await visitor.Send(new HttpRequestMessage(HttpMethod.Post, "User/Carriers/AddCarrierRegistrations") { Content = form });
         }
 
         [Fact]
@@ -62,13 +65,21 @@ namespace LanleRia.Tests
             string resume = site.Sql("SELECT ResumeURL FROM CarrierRegistrations WHERE Email = 'ivy@test.local'");
             Assert.StartsWith("ivy-", resume);
             Assert.Equal("resume of Ivy", File.ReadAllText(site.File("App_Data", "Uploads", "CarrierRegistrations", resume)));
-            var mails = site.Mails("ivy@test.local");
-            Assert.Contains("<p>Dear Ivy Applicant,</p>", mails[0]);
-            Assert.Contains("<p>Ivy applied for Analyst.</p>", mails[1]);
+            Assert.Contains("<p>Dear Ivy Applicant,</p>", site.Mails("ivy@test.local").Single());
+            Assert.Contains("<p>Ivy applied for Analyst.</p>", site.Mails(Site.Admin).Last());
             Assert.Contains("<span class=\"applicants\">1</span>", await visitor.Get("User/Carriers/CarriersDetails/" + id));
 
             await Apply(visitor, id, "Noah", "noah@test.local", null);
             Assert.Equal("|1", site.Sql("SELECT ResumeURL, COUNT(*) FROM CarrierRegistrations WHERE Email = 'noah@test.local'"));
+        }
+
+        [Fact]
+        public async Task ApplyRefusesAStaleValidationCodeAndAResumeThatIsNoDocument()
+        {
+            string id = AddCarrier("Tester of forms");
+            Assert.Contains("Security validation failed.", await Apply(new Client(), id, "Una", "una@test.local", null, code: "0123456789abcdef"));
+            Assert.Contains("Please attach the resume as a PDF", await Apply(new Client(), id, "Una", "una@test.local", "resume", "cv.exe"));
+            Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM CarrierRegistrations WHERE Email = 'una@test.local'"));
         }
 
         [Fact]

@@ -37,13 +37,16 @@ namespace LanleRia.Tests
             string token = Regex.Match(form, "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
             string code = Regex.Match(form, "name=\"ValidationCode\" value=\"(\\w+)\"").Groups[1].Value;
             string page = await visitor.Post("User/Home/ContactUs", "__RequestVerificationToken", token, "ValidationCode", code, "Honeypot", "",
-                "Name", "nora", "Email", "nora@test.local", "Phone", "555", "Message", "Please call");
+                "Name", "nora & ned", "Email", "nora@test.local", "Phone", "555", "Message", "Please call");
             Assert.Equal("/User/Home/Thankyou", visitor.Url);
             Assert.Contains("Sent your enquiry successfully", page);
-            Assert.Contains("<p>Dear Nora,</p>", site.Mails("nora@test.local").Single());
+            Assert.Contains("<p>Dear Nora &amp; ned,</p>", site.Mails("nora@test.local").Single());
             Assert.Contains("<td>nora@test.local</td>", await (await site.SignInAdmin()).Get("Admin/Enquiry?search=nora"));
 
             await new Client().Post("User/Home/ContactUs", "Name", "Otto", "Email", "otto@test.local");
+            form = await visitor.Get("User/Home/ContactUsNew");
+            token = Regex.Match(form, "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            Assert.Contains("Security validation failed.", await visitor.Post("User/Home/ContactUs", "__RequestVerificationToken", token, "ValidationCode", code, "Name", "Otto"));
             Assert.Equal("0", site.Sql("SELECT COUNT(*) FROM Enquiries WHERE Name = 'Otto'"));
         }
 

@@ -29,7 +29,8 @@ namespace LanleRia.BLL
         }
 
         /// <summary>Sends an HTML mail as Web.config's system.net/mailSettings/smtp says (read here, as Mono's
-        /// SmtpClient takes only the network settings from it); a "~/" pickup folder is under the site.</summary>
+        /// SmtpClient takes only the network settings from it); a "~/" pickup folder is under the site, found without
+        /// the request, which an action that has awaited no longer has under Mono.</summary>
         public static void SendMail(string To, string Subject, string Body)
         {
             var settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
@@ -39,7 +40,7 @@ namespace LanleRia.BLL
                 string folder = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
                 if (!string.IsNullOrEmpty(folder))
                 {
-                    client.PickupDirectoryLocation = folder.StartsWith("~") ? HostingEnvironment.MapPath(folder) : folder;
+                    client.PickupDirectoryLocation = folder.StartsWith("~/") ? Path.Combine(HostingEnvironment.ApplicationPhysicalPath, folder.Substring(2)) : folder;
                 }
                 client.Send(message);
             }

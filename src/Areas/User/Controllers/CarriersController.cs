@@ -130,6 +130,35 @@ namespace LanleRia.Areas.User.Controllers
 
             try
             {
+                var codeCookie = Request.Cookies["FormValidationCode"];
+                if (!string.IsNullOrWhiteSpace(Honeypot) || codeCookie == null || string.IsNullOrEmpty(codeCookie.Value) || codeCookie.Value != ValidationCode)
+                {
+                    TempData["message"] = "<div class=\"error1 closable\">Security validation failed.</div>";
+                    return RedirectToAction("AddCarrierRegistrations", "Carriers");
+                }
+
+                string captchaResponse = Request["g-recaptcha-response"];
+                string SecretKey = ConfigurationManager.AppSettings["ReCaptcha.SecretKey"].ToString();
+                WebClient webClient = new System.Net.WebClient();
+
+                string IsValid = System.Configuration.ConfigurationManager.AppSettings["RecaptchaValid"].ToString();
+                bool isValid = false;
+                if (IsValid == "No")
+                {
+                    isValid = true;
+                }
+                else if (IsValid == "Yes")
+                {
+                    var result = webClient.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", SecretKey, captchaResponse));
+                    var obj = JObject.Parse(result);
+                    isValid = (bool)obj.SelectToken("success");
+                }
+
+                if (!isValid)
+                {
+                    TempData["message"] = "<div class=\"error1 closable\">Google reCAPTCHA validation failed. Please try again.</div>";
+                    return RedirectToAction("AddCarrierRegistrations", "Carriers");
+                }
 
 
                 string resumeFileName = "";
@@ -138,6 +167,11 @@ namespace LanleRia.Areas.User.Controllers
 
                     //If cv file available
 
+                    if (!new[] { ".pdf", ".doc", ".docx", ".odt", ".rtf", ".txt" }.Contains(Path.GetExtension(file1.FileName).ToLowerInvariant()))
+                    {
+                        TempData["message"] = "<div class=\"error1 closable\">Please attach the resume as a PDF, Word, OpenDocument, RTF or text file.</div>";
+                        return RedirectToAction("AddCarrierRegistrations", "Carriers");
+                    }
                     resumeFileName = BLL.Common.EncodeURL(objCarrierRegistrations.FirstName) + "-" + DateTime.Now.ToString("ddMMyyyyhhmmss") + Path.GetExtension(file1.FileName);
 
                 }
@@ -174,7 +208,7 @@ namespace LanleRia.Areas.User.Controllers
                             MailBodyUser.Replace("[TPhone]", objAppInfo.CompanyPhone);
                             MailBodyUser.Replace("[TEmail]", objAppInfo.CompanyEmail);
                             MailBodyUser.Replace("[SiteName]", objAppInfo.SiteName);
-                            MailBodyUser.Replace("[UserName]", objCarrierRegistrations.FirstName + " " + objCarrierRegistrations.LastName);
+                            MailBodyUser.Replace("[UserName]", HttpUtility.HtmlEncode(objCarrierRegistrations.FirstName + " " + objCarrierRegistrations.LastName));
                             MailBodyUser.Replace("[Email]", objCarrierRegistrations.Email);
                             string res = Common.SendMailBravo(objCarrierRegistrations.Email, objUser.Subject, MailBodyUser.ToString());
                             MailBodyUser = null;
@@ -191,7 +225,7 @@ namespace LanleRia.Areas.User.Controllers
                             MailBodyadmin.Append(objMailadmin.Description);
 
                             MailBodyadmin.Replace("[usersiteurl]", objAppInfo.BaseUrl);
-                            MailBodyadmin.Replace("[Name]", Common.UppercaseFirst(objCarrierRegistrations.FirstName));
+                            MailBodyadmin.Replace("[Name]", HttpUtility.HtmlEncode(Common.UppercaseFirst(objCarrierRegistrations.FirstName)));
                             MailBodyadmin.Replace("[Email]", objCarrierRegistrations.Email);
                             MailBodyadmin.Replace("[Phone]", objCarrierRegistrations.Phone);
                             MailBodyadmin.Replace("[linkedurl]", objCarrierRegistrations.linkedURL);
@@ -205,7 +239,7 @@ namespace LanleRia.Areas.User.Controllers
                             MailBodyadmin.Replace("[TEmail]", objAppInfo.CompanyEmail);
                             MailBodyadmin.Replace("[SiteName]", objAppInfo.SiteName);
 
-                            string res = Common.SendMailBravo(objCarrierRegistrations.Email, objMailadmin.Subject, MailBodyadmin.ToString());
+                            string res = Common.SendMailBravo(ConfigurationManager.AppSettings["adminemailid"], objMailadmin.Subject, MailBodyadmin.ToString());
                             MailBodyadmin = null;
                             res = null;
                         }
@@ -216,32 +250,6 @@ namespace LanleRia.Areas.User.Controllers
                 }
 
 
-                string captchaResponse = Request["g-recaptcha-response"];
-                string SecretKey = ConfigurationManager.AppSettings["ReCaptcha.SecretKey"].ToString();
-                WebClient webClient = new System.Net.WebClient();
-
-                var result = webClient.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", SecretKey, captchaResponse));
-                var obj = JObject.Parse(result);
-
-
-                string IsValid = System.Configuration.ConfigurationManager.AppSettings["RecaptchaValid"].ToString();
-                bool isValid = false;
-                if (IsValid == "No")
-                {
-                    isValid = true;
-                }
-                else if (IsValid == "Yes")
-                {
-                    isValid = (bool)obj.SelectToken("success");
-                }
-
-
-
-                if (!isValid)
-                {
-                    TempData["message"] = "<div class=\"error1 closable\">Google reCAPTCHA validation failed. Please try again.</div>";
-                    return RedirectToAction("AddCarrierRegistrations", "Carriers");
-                }
 
                 int m_gpAppCount = 0;
                 Entities.AppInfo objAppInfo1 = _appinfo.GetAppInfoDetails(ref m_gpAppCount);

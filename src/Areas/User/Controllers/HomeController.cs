@@ -130,53 +130,6 @@ namespace LanleRia.Areas.User.Controllers
             #endregion
             try
             {
-                if(objEnquiry.Name != "")
-                {
-                    #region Database saving code and mail
-
-                    long isEnquiryExisting = 0;
-                    long isExisting;
-
-                    isExisting = _Enquiries.InsertEnquiries(objEnquiry, ref isEnquiryExisting);
-
-                    if (isExisting == 1)
-                    {
-                        int iOutPutVendorResult = 0;
-                        Entities.MailTemplates objMailTemplatesVendor = _MailTemplates.GetMailTemplateById("User Enquiry", 0, out iOutPutVendorResult);
-                        if (objMailTemplatesVendor != null)
-                        {
-                            int iOutPutAppInfo = 0;
-                            BLL.AppInfo bloAppInfo = new BLL.AppInfo();
-                            Entities.AppInfo objAppInfo = bloAppInfo.GetAppInfoDetails(ref iOutPutAppInfo);
-                            var sbBody = new StringBuilder();
-                            sbBody.Append(objMailTemplatesVendor.Description);
-                            sbBody.Replace("[usersiteurl]", objAppInfo.BaseUrl)
-                                .Replace("[UserName]", Common.UppercaseFirst(objEnquiry.Name))
-                                .Replace("[FBUrl]", objAppInfo.FacebookUrl)
-                                .Replace("[TWUrl]", objAppInfo.TwitterUrl)
-                                .Replace("[YUrl]", objAppInfo.YoutubeUrl)
-                                .Replace("[GUrl]", objAppInfo.GooglePlusUrl)
-                                .Replace("[TPhone]", objAppInfo.CompanyPhone)
-                                .Replace("[TEmail]", objAppInfo.CompanyEmail)
-                               .Replace("[SiteName]", objAppInfo.SiteName);
-
-                            String sErrorMesage1 = Common.SendMailBravo(objEnquiry.Email, objMailTemplatesVendor.Subject, sbBody.ToString());
-                            bloAppInfo = null; objAppInfo = null; sbBody = null; sErrorMesage1 = null;
-                        }
-                        TempData["message"] = "<div class=\"success closable\">Sent your enquiry successfully</div>";
-                        return RedirectToAction("Thankyou", "Home");
-                    }
-                    else if (isExisting == 2)
-                    {
-                        TempData["message"] = "<div class=\"success closable\">Updated Enquiry Details Successfully</div>";
-                        return RedirectToAction("Thankyou", "Home");
-                    }
-                    else
-                    {
-                        return RedirectToAction("Thankyou", "Home");
-                    }
-                    #endregion
-                }
                 #region Honeypot Check
 
                 if (!string.IsNullOrWhiteSpace(Honeypot))
@@ -236,6 +189,7 @@ namespace LanleRia.Areas.User.Controllers
                 if (!isCaptchaValid)
                 {
                     ModelState.AddModelError(string.Empty, "reCAPTCHA validation failed. Please try again.");
+                    TempData["message"] = "<div class=\"error closable\">reCAPTCHA validation failed. Please try again.</div>";
                     return RedirectToAction("ContactUsNew", "Home");
                 }
                 #endregion
@@ -245,16 +199,65 @@ namespace LanleRia.Areas.User.Controllers
                 if (codeCookie == null || string.IsNullOrEmpty(codeCookie.Value))
                 {
                     ModelState.AddModelError("", "Security validation failed.");
+                    TempData["message"] = "<div class=\"error closable\">Security validation failed.</div>";
                     return RedirectToAction("ContactUsNew", "Home");
                 }
 
                 if (codeCookie.Value != ValidationCode)
                 {
                     ModelState.AddModelError("", "Security validation failed.");
+                    TempData["message"] = "<div class=\"error closable\">Security validation failed.</div>";
                     return RedirectToAction("ContactUsNew", "Home");
                 }
                 #endregion
 
+                if(objEnquiry.Name != "")
+                {
+                    #region Database saving code and mail
+
+                    long isEnquiryExisting = 0;
+                    long isExisting;
+
+                    isExisting = _Enquiries.InsertEnquiries(objEnquiry, ref isEnquiryExisting);
+
+                    if (isExisting == 1)
+                    {
+                        int iOutPutVendorResult = 0;
+                        Entities.MailTemplates objMailTemplatesVendor = _MailTemplates.GetMailTemplateById("User Enquiry", 0, out iOutPutVendorResult);
+                        if (objMailTemplatesVendor != null)
+                        {
+                            int iOutPutAppInfo = 0;
+                            BLL.AppInfo bloAppInfo = new BLL.AppInfo();
+                            Entities.AppInfo objAppInfo = bloAppInfo.GetAppInfoDetails(ref iOutPutAppInfo);
+                            var sbBody = new StringBuilder();
+                            sbBody.Append(objMailTemplatesVendor.Description);
+                            sbBody.Replace("[usersiteurl]", objAppInfo.BaseUrl)
+                                .Replace("[UserName]", HttpUtility.HtmlEncode(Common.UppercaseFirst(objEnquiry.Name)))
+                                .Replace("[FBUrl]", objAppInfo.FacebookUrl)
+                                .Replace("[TWUrl]", objAppInfo.TwitterUrl)
+                                .Replace("[YUrl]", objAppInfo.YoutubeUrl)
+                                .Replace("[GUrl]", objAppInfo.GooglePlusUrl)
+                                .Replace("[TPhone]", objAppInfo.CompanyPhone)
+                                .Replace("[TEmail]", objAppInfo.CompanyEmail)
+                               .Replace("[SiteName]", objAppInfo.SiteName);
+
+                            String sErrorMesage1 = Common.SendMailBravo(objEnquiry.Email, objMailTemplatesVendor.Subject, sbBody.ToString());
+                            bloAppInfo = null; objAppInfo = null; sbBody = null; sErrorMesage1 = null;
+                        }
+                        TempData["message"] = "<div class=\"success closable\">Sent your enquiry successfully</div>";
+                        return RedirectToAction("Thankyou", "Home");
+                    }
+                    else if (isExisting == 2)
+                    {
+                        TempData["message"] = "<div class=\"success closable\">Updated Enquiry Details Successfully</div>";
+                        return RedirectToAction("Thankyou", "Home");
+                    }
+                    else
+                    {
+                        return RedirectToAction("Thankyou", "Home");
+                    }
+                    #endregion
+                }
                 #region Database saving code
 
                 if (ModelState.IsValid)
