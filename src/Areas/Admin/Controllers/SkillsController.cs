@@ -25,21 +25,21 @@ namespace LanleRia.Areas.Admin.Controllers
             public override void OnActionExecuting(ActionExecutingContext filterContext)
             {
 
-                string uLevel = null;
+                string roleName = null;
 
-                var UserDetail = filterContext.HttpContext.Request.Cookies["UserCookie"];
+                var cookie = filterContext.HttpContext.Request.Cookies["UserCookie"];
 
-                if (UserDetail != null)
+                if (cookie != null)
                 {
-                    var ticket = System.Web.Security.FormsAuthentication.Decrypt(UserDetail.Value);
+                    var ticket = System.Web.Security.FormsAuthentication.Decrypt(cookie.Value);
 
                     if (ticket != null)
                     {
-                        uLevel = ticket.UserData;
+                        roleName = ticket.UserData;
                     }
                 }
 
-                if (string.IsNullOrEmpty(uLevel))
+                if (string.IsNullOrEmpty(roleName))
                 {
 
                     var urlHelper = new UrlHelper(filterContext.RequestContext);
@@ -47,9 +47,9 @@ namespace LanleRia.Areas.Admin.Controllers
                     return;
                 }
 
-                string ulevelhai = "SuperAdmin,";
+                string roles = "SuperAdmin,";
 
-                if (uLevel.Split(',').Except(ulevelhai.Split(',')).Any())
+                if (roleName.Split(',').Except(roles.Split(',')).Any())
                 {
                     var urlHelper = new UrlHelper(filterContext.RequestContext);
                     filterContext.Result = new RedirectResult(urlHelper.Action("Unauthorized", "Account", new { area = "Admin" }));
@@ -173,11 +173,11 @@ namespace LanleRia.Areas.Admin.Controllers
 
                 int res = 0;
 
-                Skills OBJSkills = _Skills.GetSkillsListById(SkillId, ref res);
+                Skills objSkills = _Skills.GetSkillsListById(SkillId, ref res);
 
                 if (res == 1)
                 {
-                    return Json(new { type = true, data = OBJSkills });
+                    return Json(new { type = true, data = objSkills });
 
                 }
 
@@ -209,11 +209,11 @@ namespace LanleRia.Areas.Admin.Controllers
 
                 long res = _Skills.UpdateSkillsStatus(SkillId);
 
-                Skills OBJSkills = _Skills.GetSkillsListById(SkillId, ref result);
+                Skills objSkills = _Skills.GetSkillsListById(SkillId, ref result);
 
                 if (res == 1)
                 {
-                    var updatedMessage = OBJSkills.IsActive ? "Enable Status Successfully" : "Disable Status Successfully";
+                    var updatedMessage = objSkills.IsActive ? "Enable Status Successfully" : "Disable Status Successfully";
 
                     return Json(new { type = true, messageType = "success", message = updatedMessage });
                 }
@@ -233,13 +233,12 @@ namespace LanleRia.Areas.Admin.Controllers
         [HttpPost]
         public ActionResult DeleteSkills(long SkillId)
         {
-            string Html = "";
             try
             {
 
-                long RES = _Skills.DeleteSkills(SkillId);
+                long Result = _Skills.DeleteSkills(SkillId);
 
-                if (RES == 1)
+                if (Result == 1)
                 {
 
                     return Json(new { type = true, messageType = "success", message = "Record Deleted successfully" });

@@ -25,25 +25,25 @@ namespace LanleRia.Areas.Admin.Controllers
         {
             public override void OnActionExecuting(ActionExecutingContext filterContext)
             {
-                string adminid = null;
+                string roleName = null;
                 var cookie = filterContext.HttpContext.Request.Cookies["UserCookie"];
                 if (cookie != null)
                 {
-                    var userData = System.Web.Security.FormsAuthentication.Decrypt(cookie.Value);
-                    if (userData != null)
+                    var ticket = System.Web.Security.FormsAuthentication.Decrypt(cookie.Value);
+                    if (ticket != null)
                     {
-                        adminid = userData.UserData;
+                        roleName = ticket.UserData;
                     }
                 }
-                if (string.IsNullOrEmpty(adminid))
+                if (string.IsNullOrEmpty(roleName))
                 {
                     UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
                     filterContext.Result = new RedirectResult(urlHelper.Action("LogOn", "Account", new { id = "Admin" }));
                 }
                 else
                 {
-                    var aa = "SuperAdmin,Recruiter,StaffAdmin,";
-                    if (adminid.Split(',').Except(aa.Split(',')).Any())
+                    var roles = "SuperAdmin,Recruiter,StaffAdmin,";
+                    if (roleName.Split(',').Except(roles.Split(',')).Any())
                     {
                         UrlHelper urlHelper = new UrlHelper(filterContext.RequestContext);
                         filterContext.Result = new RedirectResult(urlHelper.Action("Unauthorized", "Account", new { id = "Admin" }));
