@@ -308,8 +308,8 @@ namespace LanleRia.Areas.Admin.Controllers
                     {
                         long rt = _user.UnlockUser(objuser.UserId);
                     }
-                    string randomrstring = LanleRia.BLL.Common.GetRandomString(8);
-                    string _endpwd = LanleRia.BLL.Password.EncryptPassword(randomrstring);
+                    string randomString = LanleRia.BLL.Common.GetRandomString(8);
+                    string _endpwd = LanleRia.BLL.Password.EncryptPassword(randomString);
                     long iRt = _user.ChangePassword(objuser.UserId, _endpwd);
                     if (iRt == 1)
                     {
@@ -324,7 +324,7 @@ namespace LanleRia.Areas.Admin.Controllers
                             sbody.Replace("[TEmail]", ConfigurationManager.AppSettings["adminemailid"].ToString());
                             sbody.Replace("[NewUserEmail]", objuser.Email);
                             sbody.Replace("[UserName]", HttpUtility.HtmlEncode(objuser.FirstName + " " + objuser.LastName));
-                            sbody.Replace("[Password]", randomrstring);
+                            sbody.Replace("[Password]", randomString);
 
                             LanleRia.BLL.Common.SendMailBravo(objuser.Email, mt.Subject, sbody.ToString());
                         }

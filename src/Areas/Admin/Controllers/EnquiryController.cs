@@ -18,7 +18,6 @@ namespace LanleRia.Areas.Admin.Controllers
         #region "Declarations"
 
         LanleRia.BLL.Enquiries _Enquiry = new LanleRia.BLL.Enquiries();
-        LanleRia.Entities.Enquiries objRequestCalls = new LanleRia.Entities.Enquiries();
         LanleRia.DAL.Enquiries _DEnquiries = new LanleRia.DAL.Enquiries();
         private LanleRia.BLL.Users _users = new LanleRia.BLL.Users();
         #endregion
@@ -123,8 +122,6 @@ namespace LanleRia.Areas.Admin.Controllers
         [AuthorizeAttribute]
         public JsonResult DeleteEnquiry(Int64 EnquiryId)
         {
-            string result = "";
-
             try
             {
                 var id = _Enquiry.DeleteEnquiry(EnquiryId);
@@ -149,13 +146,13 @@ namespace LanleRia.Areas.Admin.Controllers
         [AuthorizeAttribute]
         public ActionResult ViewEnquiry(long EnquiryId, long mid = 0)
         {
-            LanleRia.Entities.Enquiries objEnquiriy = new LanleRia.Entities.Enquiries();
+            LanleRia.Entities.Enquiries objEnquiry = new LanleRia.Entities.Enquiries();
             int result = 0;
 
             try
             {
-                objEnquiriy = _Enquiry.GetEnquirysById(EnquiryId, ref result);
-                if (objEnquiriy == null)
+                objEnquiry = _Enquiry.GetEnquirysById(EnquiryId, ref result);
+                if (objEnquiry == null)
                 {
                     TempData["messageType"] = "error";
                     TempData["message"] = "Sorry, failed processing your request.";
@@ -169,7 +166,7 @@ namespace LanleRia.Areas.Admin.Controllers
                 return RedirectToAction("Index", "Enquiry", new { id = mid });
             }
 
-            ViewBag.objEnquiriy = objEnquiriy;
+            ViewBag.objEnquiriy = objEnquiry;
             ViewBag.mid = mid;
 
             return View();
@@ -183,8 +180,6 @@ namespace LanleRia.Areas.Admin.Controllers
         [AuthorizeAttribute]
         public JsonResult EnquiryStatus(Int64 EnquiryId)
         {
-            string result = "";
-           
             try
             {
                 var id = _Enquiry.UpdateEnquiriesStatus(EnquiryId);
@@ -214,7 +209,6 @@ namespace LanleRia.Areas.Admin.Controllers
             try
             {
                 var result = _Enquiry.UpdateStatus(EnquiryId, Status);
-                LanleRia.Entities.CarrierRegistrations objRequestCalls = new LanleRia.Entities.CarrierRegistrations();
                 if (result != 0 && result == 1)
                 {
                     return Json(new { status = true, type = "success", message = "Updated Status  Successfully" });
@@ -238,7 +232,7 @@ namespace LanleRia.Areas.Admin.Controllers
         {
             try
             {
-                string sSortColumn = SortColumn != "" ? SortColumn + " " + SortOrder : ""; ;
+                string sSortColumn = SortColumn != "" ? SortColumn + " " + SortOrder : "";
 
                 DataTable ExportDataTable = _DEnquiries.ExportToEnquiries(EventId, FromDate, ToDate, Search, sSortColumn);
 
