@@ -82,11 +82,9 @@ namespace LanleRia.Areas.User.Controllers
 
             try
             {
-                BLL.Carriers _Carriers = new BLL.Carriers();
                 Entities.Carriers _objCarriers = new Entities.Carriers();
                 int count = 0;
                 _objCarriers = _Carriers.GetCarriersById(id, ref count);
-                List<Entities.CarrierRegistrations> lstCarrierRegistrations = new List<Entities.CarrierRegistrations>();
 
                 int TotalApplicant = _Carriers.GetCarrierRegistrationsCount(id, ref count);
                 if (count != -1 && _objCarriers != null)
@@ -120,10 +118,9 @@ namespace LanleRia.Areas.User.Controllers
 
             objCarrierRegistrations.IpAddress = UserHostAddress;
 
-            int m_gpAddCount = 0;
-            Entities.AppInfo objAppInfo = _appinfo.GetAppInfoDetails(ref m_gpAddCount);
+            int appInfoResult = 0;
+            Entities.AppInfo objAppInfo = _appinfo.GetAppInfoDetails(ref appInfoResult);
 
-            BLL.Carriers _Carriers = new BLL.Carriers();
             Entities.Carriers _objCarriers = new Entities.Carriers();
             int count = 0;
             _objCarriers = _Carriers.GetCarriersById(objCarrierRegistrations.CarrierId, ref count);
@@ -141,13 +138,13 @@ namespace LanleRia.Areas.User.Controllers
                 string SecretKey = ConfigurationManager.AppSettings["ReCaptcha.SecretKey"].ToString();
                 WebClient webClient = new System.Net.WebClient();
 
-                string IsValid = System.Configuration.ConfigurationManager.AppSettings["RecaptchaValid"].ToString();
+                string RecaptchaValid = System.Configuration.ConfigurationManager.AppSettings["RecaptchaValid"].ToString();
                 bool isValid = false;
-                if (IsValid == "No")
+                if (RecaptchaValid == "No")
                 {
                     isValid = true;
                 }
-                else if (IsValid == "Yes")
+                else if (RecaptchaValid == "Yes")
                 {
                     var result = webClient.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", SecretKey, captchaResponse));
                     var obj = JObject.Parse(result);
@@ -191,15 +188,15 @@ namespace LanleRia.Areas.User.Controllers
 
                         TempData["messageType"] = "success";
                         TempData["message"] = "Record Inserted Successfully.";
-                        int m_gpCount = 0;
+                        int templateResult = 0;
 
                         //For User
-                        Entities.MailTemplates objUser = _MailTemplates.GetMailTemplateById("User Carrier Registrations", 0, out m_gpCount);
+                        Entities.MailTemplates objMailUser = _MailTemplates.GetMailTemplateById("User Carrier Registrations", 0, out templateResult);
 
-                        if (objUser != null)
+                        if (objMailUser != null)
                         {
                             StringBuilder MailBodyUser = new StringBuilder();
-                            MailBodyUser.Append(objUser.Description);
+                            MailBodyUser.Append(objMailUser.Description);
                             MailBodyUser.Replace("[usersiteurl]", objAppInfo.BaseUrl);
                             MailBodyUser.Replace("[FBUrl]", objAppInfo.FacebookUrl);
                             MailBodyUser.Replace("[TWUrl]", objAppInfo.TwitterUrl);
@@ -210,14 +207,12 @@ namespace LanleRia.Areas.User.Controllers
                             MailBodyUser.Replace("[SiteName]", objAppInfo.SiteName);
                             MailBodyUser.Replace("[UserName]", HttpUtility.HtmlEncode(objCarrierRegistrations.FirstName + " " + objCarrierRegistrations.LastName));
                             MailBodyUser.Replace("[Email]", objCarrierRegistrations.Email);
-                            string res = Common.SendMailBravo(objCarrierRegistrations.Email, objUser.Subject, MailBodyUser.ToString());
-                            MailBodyUser = null;
-                            res = null;
+                            Common.SendMailBravo(objCarrierRegistrations.Email, objMailUser.Subject, MailBodyUser.ToString());
 
                         }
-                        m_gpCount = 0;
+                        templateResult = 0;
                         //For Admin
-                        Entities.MailTemplates objMailadmin = _MailTemplates.GetMailTemplateById("Career Registration for Admin", 0, out m_gpCount);
+                        Entities.MailTemplates objMailadmin = _MailTemplates.GetMailTemplateById("Career Registration for Admin", 0, out templateResult);
                         if (objMailadmin != null)
                         {
 
@@ -239,9 +234,7 @@ namespace LanleRia.Areas.User.Controllers
                             MailBodyadmin.Replace("[TEmail]", objAppInfo.CompanyEmail);
                             MailBodyadmin.Replace("[SiteName]", objAppInfo.SiteName);
 
-                            string res = Common.SendMailBravo(ConfigurationManager.AppSettings["adminemailid"], objMailadmin.Subject, MailBodyadmin.ToString());
-                            MailBodyadmin = null;
-                            res = null;
+                            Common.SendMailBravo(ConfigurationManager.AppSettings["adminemailid"], objMailadmin.Subject, MailBodyadmin.ToString());
                         }
                         return RedirectToAction("ThankYou", "Carriers");
 
@@ -251,8 +244,7 @@ namespace LanleRia.Areas.User.Controllers
 
 
 
-                int m_gpAppCount = 0;
-                Entities.AppInfo objAppInfo1 = _appinfo.GetAppInfoDetails(ref m_gpAppCount);
+                Entities.AppInfo objAppInfo1 = _appinfo.GetAppInfoDetails(ref appInfoResult);
 
                 objCarrierRegistrations.CreatedBy = objCarrierRegistrations.FirstName;
                 objCarrierRegistrations.UpdatedBy = HttpContext.User.Identity.Name.ToString();

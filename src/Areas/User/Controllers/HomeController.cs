@@ -22,15 +22,8 @@ namespace LanleRia.Areas.User.Controllers
         // GET: User/Home
         public ActionResult Index(string str = "", string type = "", string ttype = "", long ChapterId = 0,string cname="",string w="")
         {
-            #region Dynamic Meta Tags
-
-            string currentPageUrl = Request.Url.AbsoluteUri;
-
-            #endregion
-
             #region Variables
 
-            int iResult = 0, iCount = 0;
             List<MenuItems> list = new List<MenuItems>();
             List<MenuItems> list2 = new List<MenuItems>();
             List<MenuItems> list3 = new List<MenuItems>();
@@ -222,15 +215,14 @@ namespace LanleRia.Areas.User.Controllers
 
                     if (isExisting == 1)
                     {
-                        int iOutPutVendorResult = 0;
-                        Entities.MailTemplates objMailTemplatesVendor = _MailTemplates.GetMailTemplateById("User Enquiry", 0, out iOutPutVendorResult);
-                        if (objMailTemplatesVendor != null)
+                        int iOutPutTemplateResult = 0;
+                        Entities.MailTemplates objMailTemplatesUser = _MailTemplates.GetMailTemplateById("User Enquiry", 0, out iOutPutTemplateResult);
+                        if (objMailTemplatesUser != null)
                         {
                             int iOutPutAppInfo = 0;
-                            BLL.AppInfo bloAppInfo = new BLL.AppInfo();
-                            Entities.AppInfo objAppInfo = bloAppInfo.GetAppInfoDetails(ref iOutPutAppInfo);
+                            Entities.AppInfo objAppInfo = _AppInfo.GetAppInfoDetails(ref iOutPutAppInfo);
                             var sbBody = new StringBuilder();
-                            sbBody.Append(objMailTemplatesVendor.Description);
+                            sbBody.Append(objMailTemplatesUser.Description);
                             sbBody.Replace("[usersiteurl]", objAppInfo.BaseUrl)
                                 .Replace("[UserName]", HttpUtility.HtmlEncode(Common.UppercaseFirst(objEnquiry.Name)))
                                 .Replace("[FBUrl]", objAppInfo.FacebookUrl)
@@ -241,8 +233,7 @@ namespace LanleRia.Areas.User.Controllers
                                 .Replace("[TEmail]", objAppInfo.CompanyEmail)
                                .Replace("[SiteName]", objAppInfo.SiteName);
 
-                            String sErrorMesage1 = Common.SendMailBravo(objEnquiry.Email, objMailTemplatesVendor.Subject, sbBody.ToString());
-                            bloAppInfo = null; objAppInfo = null; sbBody = null; sErrorMesage1 = null;
+                            Common.SendMailBravo(objEnquiry.Email, objMailTemplatesUser.Subject, sbBody.ToString());
                         }
                         TempData["message"] = "<div class=\"success closable\">Sent your enquiry successfully</div>";
                         return RedirectToAction("Thankyou", "Home");
